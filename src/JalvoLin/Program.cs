@@ -42,10 +42,10 @@ namespace JalvoLin
             {
                 try
                 {
-                    string entryName = zipEntry.Name.Replace('/', '\\');
+                    string entryName = zipEntry.Name.Replace('/', Path.DirectorySeparatorChar);
                     string filepath = opFolder;
 
-                    if (!IsInsideFolder(opFolder, filepath + '\\' + entryName))
+                    if (!IsInsideFolder(opFolder, filepath + Path.DirectorySeparatorChar + entryName))
                     {
                         Console.WriteLine(zipEntry.Name + " skipped.");
                         continue;
@@ -53,7 +53,7 @@ namespace JalvoLin
 
                     if (zipEntry.IsDirectory)
                     {
-                        filepath += '\\' + entryName;
+                        filepath += Path.DirectorySeparatorChar + entryName;
                         bool directoryExist = Directory.Exists(filepath);
                        
                         if (!directoryExist)
@@ -65,7 +65,7 @@ namespace JalvoLin
                     }
                     else if (zipEntry.IsFile)
                     {
-                        filepath += '\\' + entryName;
+                        filepath += Path.DirectorySeparatorChar + entryName;
                         if (!Directory.Exists(Path.GetDirectoryName(filepath)))
                         {
                             Directory.CreateDirectory(Path.GetDirectoryName(filepath));
@@ -99,7 +99,7 @@ namespace JalvoLin
 
         private static bool IsInsideFolder(string baseFolder, string path)
         {
-            string fullBase = Path.GetFullPath(baseFolder).TrimEnd('\\') + '\\';
+            string fullBase = Path.GetFullPath(baseFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string fullPath = Path.GetFullPath(path);
             return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
         }
