@@ -12,8 +12,8 @@ namespace JalvoLin.Tests
         private const string Target = @"C:\Ixvivel Preparation Tool";
 
         /// <summary>
-        /// Writes x64.zip beside JalvoLin.dll, each entry holding its own name (none: no x64.zip),
-        /// starts the program in a fresh folder with its input closed
+        /// Writes x64.zip beside JalvoLin.dll (no names: no x64.zip), each file entry holding its own name,
+        /// then starts the program in a fresh folder with its input closed
         /// </summary>
         /// <param name="entryNames">Entry names; one ending in '/' is a folder</param>
         /// <returns>The folder it ran in and what it printed</returns>
