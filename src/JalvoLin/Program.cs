@@ -13,8 +13,10 @@ namespace JalvoLin
             filepath = Path.Combine(filepath, "x64.zip");
             if (File.Exists(filepath))
             {
-                UnZipFiles(filepath, @"C:\Ixvivel Preparation Tool");
-                Console.WriteLine(Environment.NewLine + "Patch applied successfully!");
+                if (UnZipFiles(filepath, @"C:\Ixvivel Preparation Tool"))
+                    Console.WriteLine(Environment.NewLine + "Patch applied successfully!");
+                else
+                    Console.WriteLine(Environment.NewLine + "Patch failed!");
                 Console.Read();           
             }
         }
@@ -23,7 +25,8 @@ namespace JalvoLin
         /// </summary>
         /// <param name="inpZipFile">Input: Zip File</param>
         /// <param name="opFolder">Extracted directory path</param>
-        private static void UnZipFiles(string inpZipFile, string opFolder)
+        /// <returns>Whether no entry failed</returns>
+        private static bool UnZipFiles(string inpZipFile, string opFolder)
         {
             Console.WriteLine(Environment.NewLine);
             Console.WriteLine("---------------------Patch for IXVIVEL Bizfinx Preparation Tool--------------------");
@@ -32,6 +35,7 @@ namespace JalvoLin
             FileStream fileStream = new FileStream(inpZipFile, FileMode.Open, FileAccess.Read);
             ZipInputStream zipInputStream = new ZipInputStream(fileStream);
             ZipEntry zipEntry = null;
+            bool applied = true;
 
             bool folderExist = Directory.Exists(opFolder);
             if (!folderExist)
@@ -88,6 +92,8 @@ namespace JalvoLin
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.ToString());
+                    applied = false;
+                    continue;
                 }
                 if (zipEntry.IsFile)
                     Console.WriteLine(zipEntry.ToString() + " copied.");
@@ -95,6 +101,7 @@ namespace JalvoLin
             
             zipInputStream.Close();
             fileStream.Close();
+            return applied;
         }
 
         private static bool IsInsideFolder(string baseFolder, string path)

@@ -72,7 +72,9 @@ namespace JalvoLin.Tests
             Assert.Contains("../outside.txt skipped.", output);
             Assert.Empty(Directory.GetFiles(folder, "outside.txt", SearchOption.AllDirectories));
             Assert.Contains("System.UnauthorizedAccessException", output);
+            Assert.DoesNotContain("x64 copied.", output);
             Assert.Equal("after.txt", File.ReadAllText(Path.Combine(folder, Target, "after.txt")));
+            Assert.EndsWith("Patch failed!" + Environment.NewLine, output);
         }
 
         [Fact]
